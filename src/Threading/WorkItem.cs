@@ -1,0 +1,104 @@
+using System;
+using System.Threading;
+using System.Security.Permissions;
+
+namespace Utilities.Threading {
+    /// <summary>
+    /// Serves both as the queued unit of work and as the IAsyncResult handed back to callers.
+    /// </summary>
+    [Serializable]
+    internal class WorkItem:IAsyncResult {
+        public event ExceptionEventHandler unhandledExceptionOcurred;
+        
+        internal WorkItem(object pAsyncState, Delegate pMethod, params object[] pArgs) {
+            _objAsyncState = pAsyncState;
+            _delMethod = pMethod;
+            _arrArgs = pArgs;
+            _objResetEvent = new ManualResetEvent(false);
+            _blnCompleted = false;
+        }
+
+        private object[] _arrArgs ;
+        private object _objAsyncState;
+        object IAsyncResult.AsyncState {
+            get {
+                return _objAsyncState;
+            }
+        }
+
+        private bool _blnCompleted;
+
+        private Delegate _delMethod;
+        private ManualResetEvent _objResetEvent;
+
+        WaitHandle IAsyncResult.AsyncWaitHandle {
+            get {
+                return _objResetEvent;
+            }
+        }
+        bool IAsyncResult.CompletedSynchronously {
+            get {
+                return false;
+            }
+        }
+        bool IAsyncResult.IsCompleted {
+            get {
+                return Completed;
+            }
+        }
+        private bool Completed {
+          get {
+            bool tempIsCompleted;
+            lock(this) {
+              tempIsCompleted = _blnCompleted;
+            }
+            return tempIsCompleted;
+          }
+          set {
+              lock(this) {
+                  _blnCompleted = value;
+              }
+          }
+        }
+
+        /// <summary>
+        /// Always signals completion, even on failure, so waiters never block past the call. A
+        /// failed call stores null as its result.
+        /// </summary>
+        internal void CallBack() {
+          try {
+            // DynamicInvoke wraps exceptions from the target in TargetInvocationException.
+            // ErrorReporter.report unwraps inner exceptions when it logs.
+            MethodReturnedValue = _delMethod.DynamicInvoke(_arrArgs);
+          } 
+          catch (Exception ex) {
+              if (unhandledExceptionOcurred != null)
+              {
+                  unhandledExceptionOcurred(this, ex, _delMethod, _arrArgs);
+              }
+              MethodReturnedValue = null;
+          }
+          // The wait handle is set before Completed becomes true, so a woken waiter may briefly
+          // still see IsCompleted as false.
+          _objResetEvent.Set();
+          Completed = true;
+        }
+
+        private object _objMethodReturnedValue;
+
+        internal object MethodReturnedValue {
+            get {
+                object lReturnValue;
+                lock(this) {
+                    lReturnValue = _objMethodReturnedValue;
+                }
+                return  lReturnValue;
+            }
+            set {
+                lock (this) {
+                    _objMethodReturnedValue = value;
+                }
+            }
+        }
+    }
+}
