@@ -15,7 +15,7 @@ namespace Utilities {
     /// Entity Framework context over an encrypted SQLite file; Init must run first, because every
     /// connection string is built from the static database location.
     /// </summary>
-    public class ShellDataContext : DbContext {
+    public class ShellDataContext : DbContext, IShellDataContext {
 
         private static readonly ILog log = LogManager.GetLogger(typeof(ShellDataContext));
         private static readonly object SaveLock = new object();

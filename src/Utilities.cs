@@ -14,74 +14,14 @@ namespace Utilities
     using System.Security.Cryptography.X509Certificates;
     using System.Threading;
     using Utilities.IO;
-    using ErrorHandling;
+    using ErrorReporting;
     using ICSharpCode.SharpZipLib.GZip;
     using ICSharpCode.SharpZipLib.Tar;
     using ICSharpCode.SharpZipLib.Zip;
     using Interfaces;
-    using Logging;
-    using Microsoft.EntityFrameworkCore;
+    using log4net;
+    using System.Data.Entity;
     using ShellExtension.Data;
-
-    public interface ICachedFactory<T> where T : Utilities.Business
-    {
-
-        event CachedFactory<T>.AllObjectsDeletedEventHandler AllObjectsDeleted;
-        
-        event CachedFactory<T>.ObjectsDeletedEventHandler ObjectsDeleted;
-        
-        event CachedFactory<T>.ObjectsUpdatedEventHandler ObjectsUpdated;
-        
-        /// <summary>
-        /// Create a new business object.
-        /// </summary>
-        /// <returns>
-        /// The business object.
-        /// </returns>
-        T Create();
-        
-        /// <summary>
-        /// Delete an instance from the storage engine and remove it from the cache.
-        /// </summary>
-        /// <param name="obj">
-        /// The instance of T to delete.
-        /// </param>
-        void Delete(T obj);
-        
-        void DeleteAll();
-        
-        System.Collections.Generic.List<T> GetAll();
-        
-        /// <summary>
-        /// Get a list of objects specified by arrIds.
-        /// </summary>
-        /// <param name="arrIds">
-        /// List of guids of instances to get.
-        /// </param>
-        /// <returns>
-        /// A list of T.
-        /// </returns>
-        System.Collections.Generic.List<T> GetByIDs(System.Collections.Generic.List<System.Guid> arrIds);
-        
-        /// <summary>
-        /// Get an item specified by id.
-        /// </summary>
-        /// <param name="id">
-        /// The guid of the item to retrieve.
-        /// </param>
-        /// <returns>
-        /// Instance of a T.
-        /// </returns>
-        T GetObject(System.Guid id);
-        
-        void onObjectsUpdated(System.Collections.Generic.List<T> arrObjects);
-        
-        void onObjectUpdated(T obj);
-        
-        void Update(System.Collections.Generic.List<T> arrObjects);
-        
-        void Update(T obj);
-    }
 
     public interface ICertificateCrypter
     {
@@ -121,34 +61,6 @@ namespace Utilities
         string GenerateSalt(int hashIterations, int saltSize);
 
         bool Compare(string passwordHash1, string passwordHash2);
-    }
-
-    /// <summary>
-    /// Summary description for IFactory.
-    /// </summary>
-    public interface IFactory<T>
-        where T : Business
-    {
-        event Factory<T>.AllObjectsDeletedEventHandler AllObjectsDeleted;
-        
-        event Factory<T>.ObjectsDeletedEventHandler ObjectsDeleted;
-        event Factory<T>.ObjectsUpdatedEventHandler ObjectsUpdated;
-        
-        T Create();
-        
-        void Delete(T obj);
-        
-        void DeleteAll();
-        
-        System.Collections.Generic.List<T> GetAll();
-        
-        T GetObject(System.Guid id);
-        
-        void onObjectUpdated(T obj);
-        
-        void Update(System.Collections.Generic.List<T> arrObjects);
-        
-        void Update(T obj);
     }
 
     public interface IOSCredentialCrypter
@@ -194,6 +106,10 @@ namespace Utilities
     }
 
     public delegate void PasswordChangedEventHandler(object sender, PasswordEventArgs e);
+
+    public class PasswordEventArgs : EventArgs
+    {
+    }
 
     public interface IShellDataContext
     {
@@ -395,10 +311,9 @@ namespace Utilities.Delay
     using System.IO;
     using System.Linq;
     using System.Timers;
-    using ErrorHandling;
+    using ErrorReporting;
     using Interfaces;
-    using Logging;
-    using BraberiaUtilities;
+    using log4net;
     using Timer = System.Timers.Timer;
 
     /// <summary>
@@ -431,7 +346,7 @@ namespace Utilities.Delay
 
         #endregion
 
-        private static readonly ILog log = LogManager.GetClassLogger( typeof( DelayedQueueComponent ) );
+        private static readonly ILog log = LogManager.GetLogger( typeof( DelayedQueueComponent ) );
 
         #region Public Methods
         #region Constructor and Destructor
@@ -511,7 +426,7 @@ namespace Utilities.Delay
             }
             catch( Exception x )
             {
-                Singleton<ErrorReportManager>.Instance.Report( LogCode.FSW_FSWTIMER, "An error occurred in the FileSystemWatcher. Could not start the Timer.", x );
+                ErrorReporter.report( LogCode.FSW_FSWTIMER, "An error occurred in the FileSystemWatcher. Could not start the Timer.", x );
                 Error?.Invoke( this, new EventArgs() );
             }
         }

@@ -4,6 +4,11 @@ using System.Security.Permissions;
 
 namespace Utilities.Threading {
     /// <summary>
+    /// Raised by a WorkItem whose method threw, with the method and the arguments it was called with.
+    /// </summary>
+    public delegate void ExceptionEventHandler(object sender, Exception e, Delegate del, params object[] args);
+
+    /// <summary>
     /// Serves both as the queued unit of work and as the IAsyncResult handed back to callers.
     /// </summary>
     [Serializable]
