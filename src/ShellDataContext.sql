@@ -1,0 +1,4 @@
+CREATE TABLE PathStatus (WorkspaceID TEXT NOT NULL, SyncPath TEXT NOT NULL, PRIMARY KEY (WorkspaceID, SyncPath));
+CREATE TABLE ShellSetting (Name TEXT NOT NULL PRIMARY KEY);
+CREATE TABLE Ignore (WorkspaceID TEXT, Pattern TEXT NOT NULL, PRIMARY KEY (WorkspaceID, Pattern));
+CREATE TABLE Workspace (Name TEXT NOT NULL PRIMARY KEY);
