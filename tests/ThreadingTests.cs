@@ -173,6 +173,22 @@ namespace Utilities.Tests
         }
 
         [Fact]
+        public void ASynchronizerDroppedWithoutDisposeEndsItsBackgroundThread()
+        {
+            Thread thread = null;
+            // Made on another thread, so no stale reference on this stack keeps the synchronizer alive.
+            var maker = new Thread(() => thread = new ThreadSynchronizer("Dropped Thread").Thread);
+            maker.Start();
+            maker.Join();
+            Assert.True(thread.IsBackground);
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.True(thread.Join(5000));
+        }
+
+        [Fact]
         public void DisposeAllEndsEveryThreadOfTheFactory()
         {
             // A fresh domain has its own factory, so this one's switchers stay usable.

@@ -83,8 +83,12 @@ namespace Utilities.Threading {
           _objWorkerThread = new WorkerThread(pThreadName);          
       }
 
+      /// <summary>
+      /// A synchronizer dropped without Dispose still stops its worker thread and closes its handles.
+      /// </summary>
       ~ThreadSynchronizer()
       {
+          Dispose();
       }
 
       /// <summary>
@@ -192,6 +196,8 @@ namespace Utilities.Threading {
               ThreadStart objThreadStart = new ThreadStart(this.run);
               _thdThread = new Thread(objThreadStart);
               _thdThread.Name = pThreadName;
+              // A background thread never keeps the process from exiting.
+              _thdThread.IsBackground = true;
               _thdThread.Start();
               return _thdThread; 
           }
@@ -260,7 +266,10 @@ namespace Utilities.Threading {
               _objItemAdded.Set();
               if (_thdThread == System.Threading.Thread.CurrentThread)
               {
-                  // kill is being called from the worker thread itself
+                  // kill is being called from the worker thread itself, which can't wait for itself,
+                  // so the handles are closed before it aborts.
+                  _mtxEndLoopMutex.Close();
+                  _objItemAdded.Close();
                   _thdThread.Abort();
               }
               else

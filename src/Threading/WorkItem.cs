@@ -83,10 +83,9 @@ namespace Utilities.Threading {
               }
               MethodReturnedValue = null;
           }
-          // The wait handle is set before Completed becomes true, so a woken waiter may briefly
-          // still see IsCompleted as false.
-          _objResetEvent.Set();
+          // Completed becomes true before the wait handle is set, so a woken waiter sees IsCompleted.
           Completed = true;
+          _objResetEvent.Set();
         }
 
         private object _objMethodReturnedValue;
