@@ -180,8 +180,8 @@ namespace Utilities.ErrorReporting
         }
 
         /// <summary>
-        /// Failures from creating the request or from the post are caught here and returned as
-        /// text, so sendReport's catch blocks see none of them.
+        /// Failures from creating the request or from the post are passed on to sendReport's catch
+        /// blocks, so the report gives false.
         /// </summary>
         private static string httpPost(string pString)
         {
@@ -192,9 +192,9 @@ namespace Utilities.ErrorReporting
                 objRequest.Proxy = SecureProxy;
                 return httpPost(postBytes, objRequest);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                return e.Message + Environment.NewLine + e.StackTrace;
+                throw;
             }
 
         }
@@ -204,7 +204,7 @@ namespace Utilities.ErrorReporting
             objRequest.UserAgent = ".NET browser";
             objRequest.Method    = "POST";
             // Content-Type carries the same boundary string used in the body built by sendReport.
-            objRequest.ContentType = "multipart/form-data, boundary=" + m_strBoundary;
+            objRequest.ContentType = "multipart/form-data; boundary=" + m_strBoundary;
             // The 30 s timeout applies to getting the request stream and the response.
             objRequest.Timeout = m_iTimeOut;
 
