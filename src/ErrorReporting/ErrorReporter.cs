@@ -186,17 +186,9 @@ namespace Utilities.ErrorReporting
         private static string httpPost(string pString)
         {
             byte[] postBytes = Encoding.UTF8.GetBytes(pString);
-            try
-            {
-                System.Net.HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(SecureLogUrl);
-                objRequest.Proxy = SecureProxy;
-                return httpPost(postBytes, objRequest);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
-
+            System.Net.HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(SecureLogUrl);
+            objRequest.Proxy = SecureProxy;
+            return httpPost(postBytes, objRequest);
         }
 
         private static string httpPost(byte[] pBytes, HttpWebRequest objRequest)
