@@ -53,11 +53,9 @@ namespace Utilities.Threading {
         }
         private bool Completed {
           get {
-            bool tempIsCompleted;
             lock(this) {
-              tempIsCompleted = _blnCompleted;
+              return _blnCompleted;
             }
-            return tempIsCompleted;
           }
           set {
               lock(this) {
@@ -92,11 +90,9 @@ namespace Utilities.Threading {
 
         internal object MethodReturnedValue {
             get {
-                object lReturnValue;
                 lock(this) {
-                    lReturnValue = _objMethodReturnedValue;
+                    return _objMethodReturnedValue;
                 }
-                return  lReturnValue;
             }
             set {
                 lock (this) {
