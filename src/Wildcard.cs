@@ -51,7 +51,7 @@ namespace Utilities {
                         if (Path.DirectorySeparatorChar != '/') {
                             bufferString.Append("[/" + Escape(wildcard[i].ToString()) + "]");
                         } else {
-                            bufferString.Append(Escape('\\'.ToString()));
+                            bufferString.Append(Escape("\\"));
                         }
                         break;
                     default:

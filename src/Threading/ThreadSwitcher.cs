@@ -92,7 +92,7 @@ namespace Utilities.Threading
                     if (string.IsNullOrEmpty(Thread.Name))
                         return Thread.ManagedThreadId.ToString();
                     else
-                        return Thread.Name.ToString();
+                        return Thread.Name;
                 }
                 catch (Exception)
                 {
